@@ -4,6 +4,8 @@ using System.Reflection;
 namespace UnityEngine;
 
 public class Object {
+    internal static readonly List<Component> loaded = new();
+
     public virtual string name { get; set; } = "";
 
     public static GameObject Instantiate(GameObject original) {
@@ -21,6 +23,14 @@ public class Object {
 
     public static void DontDestroyOnLoad(Object target) {
     }
+
+    public static void Destroy(Object target) {
+        if (target is GameObject gameObject)
+            gameObject.destroyed = true;
+    }
+
+    public static T[] FindObjectsOfType<T>() where T : Component =>
+        loaded.OfType<T>().Where(component => component.gameObject.activeInHierarchy).ToArray();
 }
 
 public class GameObject : Object {
@@ -33,12 +43,16 @@ public class GameObject : Object {
 
     public Transform transform { get; }
     public bool activeSelf { get; private set; } = true;
+    internal bool destroyed;
+
+    internal bool activeInHierarchy => activeSelf && !destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
     public void SetActive(bool value) => activeSelf = value;
 
     public T AddComponent<T>() where T : Component, new() {
         var component = new T { gameObject = this };
         components.Add(component);
+        loaded.Add(component);
         component.GetType().GetMethod("Awake", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(component, null);
         return component;
     }
@@ -58,6 +72,7 @@ public class GameObject : Object {
         foreach (var component in components.Where(component => component is not Transform)) {
             var componentCopy = (Component)component.Copy();
             copy.components.Add(componentCopy);
+            loaded.Add(componentCopy);
             copies[component] = componentCopy;
         }
         foreach (var child in transform.children)

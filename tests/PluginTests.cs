@@ -117,11 +117,13 @@ public class PluginTests : IClassFixture<StartedPlugin> {
     }
 
     [Fact]
-    public void Setup_LeavesTheFaceOffTheBoneOfAUnitThatDoesNotDisplayWell() {
+    public void Setup_ShowsNoFaceOnAUnitThatDoesNotDisplayWell() {
         var mesh = LayOutUnit("Character_LilFade_ClassSelect");
+        var facesShown = GameObject.FindObjectsOfType<CharacterOverlayImage>().Length;
         mesh.Setup("Character_LilFade_ClassSelect", 1);
 
         Assert.Null(FaceOn(mesh));
+        Assert.Equal(facesShown, GameObject.FindObjectsOfType<CharacterOverlayImage>().Length);
         Assert.Single(Plugin.SaveMetaData.Data);
     }
 

@@ -78,9 +78,11 @@ public static class Mod_CharacterUI_Setup
 
     public static void AttachToBone(CharacterUIMeshSpine mesh, string name, Transform transform, VfxAtLoc.Location location)
     {
-        // Faces on these units are still created but left unattached to any bone.
+        // Faces on these units are still created, but destroyed instead of attached to a bone.
         if (!CharactersThatDontDisplayWell.Contains(name))
             mesh.AttachToBone(transform, location);
+        else
+            GameObject.Destroy(transform.gameObject);
     }
 }
 
