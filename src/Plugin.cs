@@ -80,8 +80,8 @@ public class Plugin : BaseUnityPlugin {
             // seed based on how long the Unix Epoch has been running
             // should work basically everywhere
             Seed = Convert.ToInt32((DateTime.Now - DateTime.UnixEpoch).TotalSeconds);
-            foreach (var (rarity, rarityPumpkinList) in Plugin.pumpkinInfo) {
-                foreach (var pumpkinName in rarityPumpkinList.pumpkins) {
+            foreach (var (rarity, rarityInfo) in Plugin.pumpkinInfo) {
+                foreach (var pumpkinName in rarityInfo.pumpkins) {
                     var pumpkinSprite = ctx.GetSprite(pumpkinName, null);
                     if (pumpkinSprite == null) continue;
 
@@ -266,8 +266,8 @@ public class Plugin : BaseUnityPlugin {
         int ticketsCumulative = 0;
         // This walk relies on the dictionary enumerating in insertion order, Common first, so the
         // cumulative bounds line up with the table above.
-        foreach (var (rarity, rarityPumpkinList) in Plugin.pumpkinInfo) {
-            ticketsCumulative += rarityPumpkinList.tickets;
+        foreach (var (rarity, rarityInfo) in Plugin.pumpkinInfo) {
+            ticketsCumulative += rarityInfo.tickets;
             if (num < ticketsCumulative) {
                 chosen = rarity;
                 break;
