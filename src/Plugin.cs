@@ -261,14 +261,14 @@ public class Plugin : BaseUnityPlugin {
         seed = (uint)(state * 620316625ul);
         // Only the low 16 bits pick the tier, e.g. a roll of 0x0001C000 gives 49152, which is past
         // Common (32768) and inside Uncommon (52428).
-        int num = (int)roll & 65535;
+        int tierRoll = (int)roll & 65535;
         CollectableRarity chosen = (CollectableRarity)(-1);
         int ticketsCumulative = 0;
         // This walk relies on the dictionary enumerating in insertion order, Common first, so the
         // cumulative bounds line up with the table above.
         foreach (var (rarity, rarityInfo) in Plugin.pumpkinInfo) {
             ticketsCumulative += rarityInfo.tickets;
-            if (num < ticketsCumulative) {
+            if (tierRoll < ticketsCumulative) {
                 chosen = rarity;
                 break;
             }
